@@ -6,6 +6,7 @@ using SuperMap.Desktop;
 using SuperMap.Data;
 using SuperMap.Mapping;
 using SuperMap.UI;
+using Application = SuperMap.Desktop.Application;
 
 namespace HyperLink
 {
