@@ -104,7 +104,7 @@ namespace SuperMap.Data
     {
         public FieldInfos FieldInfos = new FieldInfos();
         //每条记录：字段值为以字段名命名的属性，points 为 "x y, x y, ..."
-        public List<XElement> Records;
+        internal List<XElement> Records;
 
         public DatasetVector(XElement element)
         {
@@ -115,7 +115,7 @@ namespace SuperMap.Data
             Records = element.Elements("record").ToList();
         }
 
-        public static PointF[] Shape(XElement record)
+        internal static PointF[] Shape(XElement record)
         {
             return ((string)record.Attribute("points") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(pair => pair.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))

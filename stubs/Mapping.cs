@@ -51,6 +51,8 @@ namespace SuperMap.Mapping
     public class Map
     {
         Control control;
+        //视图：打开时各面数据集记录的外包矩形
+        RectangleF bounds = new RectangleF(0, 0, 1, 1);
         public string Name = string.Empty;
         public Layers Layers = new Layers();
         public TrackingLayer TrackingLayer = new TrackingLayer();
@@ -63,9 +65,17 @@ namespace SuperMap.Mapping
         public void Open(string datasourceFile)
         {
             Name = Path.GetFileNameWithoutExtension(datasourceFile);
-            foreach (Dataset dataset in new Datasource(datasourceFile).Datasets)
+            Datasource datasource = new Datasource(datasourceFile);
+            foreach (Dataset dataset in datasource.Datasets)
             {
                 Layers.Add(dataset);
+            }
+            PointF[] points = datasource.Datasets.OfType<DatasetVector>().Where(dataset => dataset.Type == DatasetType.Region)
+                .SelectMany(dataset => dataset.Records).SelectMany(DatasetVector.Shape).ToArray();
+            if (points.Length > 0)
+            {
+                float left = points.Min(p => p.X), bottom = points.Min(p => p.Y);
+                bounds = new RectangleF(left, bottom, points.Max(p => p.X) - left, points.Max(p => p.Y) - bottom);
             }
             control.Invalidate();
             Opened?.Invoke(this, new MapOpenedEventArgs());
@@ -77,30 +87,14 @@ namespace SuperMap.Mapping
 
         internal void OnDrawn() { Drawn?.Invoke(this, new MapDrawnEventArgs()); }
 
-        //各面图层记录的外包矩形
-        RectangleF Bounds()
-        {
-            PointF[] points = Enumerable.Range(0, Layers.Count).Select(i => Layers[i].Dataset as DatasetVector)
-                .Where(dataset => dataset != null && dataset.Type == DatasetType.Region)
-                .SelectMany(dataset => dataset.Records).SelectMany(DatasetVector.Shape).ToArray();
-            if (points.Length == 0)
-            {
-                return new RectangleF(0, 0, 1, 1);
-            }
-            float left = points.Min(p => p.X), bottom = points.Min(p => p.Y);
-            return new RectangleF(left, bottom, points.Max(p => p.X) - left, points.Max(p => p.Y) - bottom);
-        }
-
         public Point2D PixelToMap(Point point)
         {
-            RectangleF bounds = Bounds();
             Size size = control.ClientSize;
             return new Point2D(bounds.X + point.X * bounds.Width / size.Width, bounds.Bottom - point.Y * bounds.Height / size.Height);
         }
 
-        public PointF MapToPixel(PointF point)
+        internal PointF MapToPixel(PointF point)
         {
-            RectangleF bounds = Bounds();
             Size size = control.ClientSize;
             return new PointF((point.X - bounds.X) * size.Width / bounds.Width, (bounds.Bottom - point.Y) * size.Height / bounds.Height);
         }
