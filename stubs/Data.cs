@@ -103,8 +103,8 @@ namespace SuperMap.Data
     public class DatasetVector : Dataset
     {
         public FieldInfos FieldInfos = new FieldInfos();
-        //每条记录：字段值为以字段名命名的属性，points 为 "x y, x y, ..."
-        internal List<XElement> Records;
+        //每条记录：字段值为以字段名命名的属性，points 为 "x y, x y, ..."，读入时解析一次
+        internal List<(XElement Values, PointF[] Shape)> Records;
 
         public DatasetVector(XElement element)
         {
@@ -112,10 +112,10 @@ namespace SuperMap.Data
             {
                 FieldInfos.Add(new FieldInfo { Name = (string)field.Attribute("name"), Type = (FieldType)Enum.Parse(typeof(FieldType), (string)field.Attribute("type")) });
             }
-            Records = element.Elements("record").ToList();
+            Records = element.Elements("record").Select(record => (record, Shape(record))).ToList();
         }
 
-        internal static PointF[] Shape(XElement record)
+        static PointF[] Shape(XElement record)
         {
             return ((string)record.Attribute("points") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(pair => pair.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
@@ -128,17 +128,16 @@ namespace SuperMap.Data
             Point2D point = ((GeoPoint)parameter.SpatialQueryObject).Point;
             return new Recordset(Records.Where(record =>
             {
-                PointF[] shape = Shape(record);
-                if (shape.Length < 3)
+                if (record.Shape.Length < 3)
                 {
                     return false;
                 }
                 using (GraphicsPath path = new GraphicsPath())
                 {
-                    path.AddPolygon(shape);
+                    path.AddPolygon(record.Shape);
                     return path.IsVisible((float)point.X, (float)point.Y);
                 }
-            }).ToList());
+            }).Select(record => record.Values).ToList());
         }
     }
 

@@ -71,7 +71,7 @@ namespace SuperMap.Mapping
                 Layers.Add(dataset);
             }
             PointF[] points = datasource.Datasets.OfType<DatasetVector>().Where(dataset => dataset.Type == DatasetType.Region)
-                .SelectMany(dataset => dataset.Records).SelectMany(DatasetVector.Shape).ToArray();
+                .SelectMany(dataset => dataset.Records).SelectMany(record => record.Shape).ToArray();
             if (points.Length > 0)
             {
                 float left = points.Min(p => p.X), bottom = points.Min(p => p.Y);

@@ -25,14 +25,18 @@ namespace SuperMap.UI
             for (int i = 0; i < Map.Layers.Count; i++)
             {
                 DatasetVector dataset = Map.Layers[i].Dataset as DatasetVector;
-                foreach (PointF[] shape in dataset == null ? new PointF[0][] : dataset.Records.Select(DatasetVector.Shape))
+                if (dataset == null)
                 {
-                    PointF[] pixels = shape.Select(Map.MapToPixel).ToArray();
-                    if (pixels.Length > 1 && dataset.Type == DatasetType.Region)
+                    continue;
+                }
+                foreach (var record in dataset.Records.Where(record => record.Shape.Length > 1))
+                {
+                    PointF[] pixels = record.Shape.Select(Map.MapToPixel).ToArray();
+                    if (dataset.Type == DatasetType.Region)
                     {
                         e.Graphics.DrawPolygon(Pens.Black, pixels);
                     }
-                    else if (pixels.Length > 1)
+                    else
                     {
                         e.Graphics.DrawLines(Pens.Blue, pixels);
                     }
