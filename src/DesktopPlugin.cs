@@ -454,7 +454,7 @@ namespace HyperLink
                             //获得当前选择的图层
                             Layer layer = mapControl.Map.Layers[cmbLayer.SelectedText];
                             string serverInfo = layer.Dataset.Datasource.ConnectionInfo.Server.ToString();
-                            string serverPath = serverInfo.Substring(0, serverInfo.LastIndexOf("/"));
+                            string serverPath = serverInfo.Substring(0, serverInfo.LastIndexOfAny(new char[] { '/', '\\' }));
                             string serverFile = serverPath + "/" + Linkinfo;
                             if (File.Exists(serverFile))
                             {
@@ -472,9 +472,9 @@ namespace HyperLink
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
-
+                Application.ActiveApplication.Output.Output(ex.Message);
             }
         }
 
@@ -538,6 +538,12 @@ namespace HyperLink
                     {
                         track.Clear();
                         Linkinfo = "";
+                        //资源释放
+                        if (rds != null)
+                        {
+                            rds.Dispose();
+                        }
+                        geo.Dispose();
                         return;
                     }
                     if (cmbField.SelectedText == string.Empty)

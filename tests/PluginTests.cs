@@ -133,6 +133,11 @@ public class PluginTests : IDisposable
         Raise(mapControl, "OnMouseMove", At(mapControl, 0.2));
         Raise(mapControl, "OnMouseUp", At(mapControl, 0.2, MouseButtons.Left));
         Assert.True(SpinWait.SpinUntil(() => File.Exists(script + ".done"), 5000));
+        //数据源路径以反斜杠分隔时，同样打开其旁边的文件
+        File.Delete(script + ".done");
+        mapControl.Map.Layers["Countries"].Dataset.Datasource.ConnectionInfo.Server = dir + "\\World.xml";
+        Raise(mapControl, "OnMouseUp", At(mapControl, 0.2, MouseButtons.Left));
+        Assert.True(SpinWait.SpinUntil(() => File.Exists(script + ".done"), 5000));
     }
 
     [Fact]
