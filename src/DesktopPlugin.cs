@@ -432,7 +432,7 @@ namespace HyperLink
                     if (File.Exists(uri))
                     {
                         myprocess.StartInfo.FileName = uri;
-                        bool brun = myprocess.Start();
+                        myprocess.Start();
                         myprocess.Close();
                     }
                     else
@@ -442,7 +442,7 @@ namespace HyperLink
                         if (File.Exists(sLocalFile))
                         {
                             myprocess.StartInfo.FileName = sLocalFile;
-                            bool brun = myprocess.Start();
+                            myprocess.Start();
                             myprocess.Close();
                         }
                         else
@@ -459,13 +459,13 @@ namespace HyperLink
                             if (File.Exists(serverFile))
                             {
                                 myprocess.StartInfo.FileName = serverFile;
-                                bool brun = myprocess.Start();
+                                myprocess.Start();
                                 myprocess.Close();
                             }
                             else
                             {
                                 myprocess.StartInfo.FileName = Linkinfo;
-                                bool brun = myprocess.Start();
+                                myprocess.Start();
                                 myprocess.Close();
                             }
                         }
