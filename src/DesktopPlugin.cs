@@ -42,7 +42,7 @@ namespace HyperLink
     /// </summary>
     internal class SetLayer : CtrlAction
     {
-        string sSeletedLayer = string.Empty;
+        string sSelectedLayer = string.Empty;
         public SetLayer()
         {
 
@@ -64,7 +64,7 @@ namespace HyperLink
                 {
                     RefreshCmbField(cmbLayer, cmbField);
                 }
-                sSeletedLayer = cmbLayer.SelectedText;
+                sSelectedLayer = cmbLayer.SelectedText;
             }
             catch (System.Exception ex)
             {
